@@ -94,8 +94,8 @@ namespace LogGrok.Module.CommonLogs {
         }
         private int GetLeadingCrlfCount(byte[] r, byte[] n, byte[] byteBuffer, int bytesRead, int crSize)
         {
-            // Counts leading positions that start a CR or LF, moving one byte at a time.
-            return Enumerable.Range(0, bytesRead).TakeWhile(b => Compare(r, n, byteBuffer, b, crSize)).Count();
+            // Counts the leading bytes taken by CR and LF characters, moving one character at a time.
+            return Enumerable.Range(0, bytesRead / crSize).TakeWhile(c => Compare(r, n, byteBuffer, c * crSize, crSize)).Count() * crSize;
         }
         
         public IEnumerable<BufferChunk> ReadBuffers()
@@ -136,16 +136,16 @@ namespace LogGrok.Module.CommonLogs {
                 }
                 else
                 {
-                    // Ranges end at the last break, so the stream is rewound there and the
-                    // unfinished tail is read again at the start of the next buffer. A chunk at 0
-                    // whose last range is (4000, 120) continues from 4120.
+                    // Ranges end at the last break, so the stream is rewound just past that break's
+                    // first character and the unfinished tail is read again at the start of the
+                    // next buffer. A chunk at 0 whose last range is (4000, 120) continues from 4121.
                     IntRange last = rangesInBuffer[rangesInBuffer.Length - 1];
                     int lastBegin = last.Field0;
                     int lastLength = last.Field1;
                     int lastPosition = lastBegin + lastLength;
                     yield return new BufferChunk(rangesInBuffer, byteBuffer, position);
                     
-                    position += lastPosition; 
+                    position += lastPosition + crSize; 
                     _stream.Position = position;
                 }
             }
@@ -164,9 +164,12 @@ namespace LogGrok.Module.CommonLogs {
             if (source.Any()) 
             {
                 int firstCrlf = 0;
-                int crlfCount = 0;
+                // As right after a line's break one character before the buffer: a buffer that
+                // continues the stream starts just past such a break's first character, and a
+                // break right after a one-character first line still closes that line.
+                int crlfCount = -1;
                 int lineStart = 0;
-                int lastCrlf = 0;
+                int lastCrlf = -charLength;
                 
                 foreach (int crlfPosition in source)
                 {
@@ -253,7 +256,7 @@ namespace LogGrok.Module.CommonLogs {
                 fixedBuffer = buffer;
             else
             {
-                byte[] newArray = new byte[length + mod];                
+                byte[] newArray = new byte[length + 8 - mod];                
                 Buffer.BlockCopy(buffer, 0, newArray, 0, length);
                 fixedBuffer = newArray;
             }
@@ -262,8 +265,8 @@ namespace LogGrok.Module.CommonLogs {
             int rLength = r.Length;
             
             ulong[] ints = UnionArray.ToLongs(fixedBuffer);                                   
-            // Reads only the first length / 8 whole words.
-            for (int idx = 0; idx < length / 8; ++idx) 
+            // Reads every word; a last partial word is zero-padded in the copy, so its breaks count too.
+            for (int idx = 0; idx < (length + 7) / 8; ++idx) 
             {
                 ulong v = ints[idx];
                 ulong masked13 = v ^ nPattern;

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using LogGrok.Infrastructure.Behaviors.ListMouseMultiSelectionHelpers;
 using LogGrok.Infrastructure.Behaviors.ListMouseMultiSelectionBehaviorBackend;
 
 namespace LogGrok.Infrastructure.Behaviors

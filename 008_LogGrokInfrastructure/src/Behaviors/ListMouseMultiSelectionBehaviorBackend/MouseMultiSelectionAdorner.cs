@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using LogGrok.Infrastructure.Behaviors.ListMouseMultiSelectionHelpers;
 
 namespace LogGrok.Infrastructure.Behaviors.ListMouseMultiSelectionBehaviorBackend
 {

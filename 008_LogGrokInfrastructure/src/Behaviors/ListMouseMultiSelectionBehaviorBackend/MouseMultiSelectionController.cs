@@ -1,4 +1,3 @@
-using LogGrok.Core.Utils;
 
 using System;
 using System.Collections.Generic;

@@ -10,6 +10,7 @@ namespace LogGrok.Infrastructure.Behaviors.ListMouseMultiSelectionBehaviorBacken
   using System.Windows.Media;
 
   using Nemerle.Core;
+  using ListView = LogGrok.Infrastructure.ListView;
 
   /// <summary>
   /// Wraps one ListView for the drag-selection behavior: forwards its routed events, maps mouse

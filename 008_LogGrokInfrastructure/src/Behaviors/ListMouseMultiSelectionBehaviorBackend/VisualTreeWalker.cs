@@ -71,6 +71,15 @@ namespace LogGrok.Infrastructure.Behaviors.ListMouseMultiSelectionBehaviorBacken
 			return sourceObject.FindAncestor<T>(null);
 		}
 
+		/// <summary>
+		/// FindAncestor's element, or null where there is none.
+		/// </summary>
+		public static T LocateAncestor<T>(this DependencyObject sourceObject)
+			where T : DependencyObject
+		{
+			return sourceObject.FindAncestor<T>().WithDefault(null);
+		}
+
 		public static option<T> FindLogicalAncestor<T>(this DependencyObject sourceObject) where T : DependencyObject
 		{
 			if (sourceObject == null) throw new ArgumentNullException("sourceObject");
