@@ -73,6 +73,7 @@ namespace LogGrok.Module.CommonLogs
             _stream.Read(buffer, 0, length);
             var s = Encoding.UTF8.GetString(buffer);
             var line = new Log4NetLine(TimeSpan.Zero, s, _parser);
+            line.Time = line.GetFields().Field0.TimeOfDay;
             line.RawLine = s;
             line.Offset = beginOffset;
             line.EndOffset = endOffset;
@@ -146,7 +147,7 @@ namespace LogGrok.Module.CommonLogs
             /// Parses the raw record at most once and keeps the result, so the timestamp and all
             /// fields come from a single parse however often the indexer is used.
             /// </summary>
-            private ParsedFields GetFields()
+            internal ParsedFields GetFields()
             {
                 if (!_isCached)
                 {
@@ -214,6 +215,7 @@ namespace LogGrok.Module.CommonLogs
                 stream.Position = originalPosition;
                 var s = Encoding.UTF8.GetString(_buffer, 0, length);
                 var line = new Log4NetLine(TimeSpan.Zero, s, _reader._parser);
+                line.Time = line.GetFields().Field0.TimeOfDay;
                 line.RawLine = s;
                 line.Offset = start;
                 line.EndOffset = end;

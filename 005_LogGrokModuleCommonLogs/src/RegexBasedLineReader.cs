@@ -218,7 +218,12 @@ namespace LogGrok.Module.CommonLogs {
 
       int[][] matches = _matchesGetter(matchAndRegex.Field0);
         
-      return new RegexBasedLine(this.Encoding, lineText, matches, buffer, startIndex, GetGroupNamesMapping(matchAndRegex.Field1));
+      var line = new RegexBasedLine(this.Encoding, lineText, matches, buffer, startIndex, GetGroupNamesMapping(matchAndRegex.Field1));
+      // The line's time of day is its Time field; a line without one keeps zero.
+      TimeSpan time;
+      TimeSpan.TryParse(line["Time"].ToString(), System.Globalization.CultureInfo.InvariantCulture, out time);
+      line.Time = time;
+      return line;
     }
 
     private Line CreateLine(string lineText, byte[] buffer, int startIndex, bool onlyIndexed)

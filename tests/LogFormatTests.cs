@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using LogGrok.Core;
+using Xunit;
+
+namespace LogGrok.Tests
+{
+    public class LogFormatTests
+    {
+        [Fact]
+        public void TextLogGivesEachLineItsFieldsAndTime()
+        {
+            var processor = Logs.Open(Logs.Write(Logs.Text));
+
+            Assert.Equal(3, processor.Count);
+            Assert.Equal(new[] { "7", "", "8" }, processor.Field("Thread"));
+            Assert.Equal(new[] { "ERROR", "", "INFO" }, processor.Field("Severity"));
+            Assert.Equal(new[] { "connection lost", "   at Socket.Read()", "query done" }, processor.Field("Message"));
+            Assert.Equal(new TimeSpan(0, 12, 0, 1, 250), processor.GetLine(0).Time);
+            Assert.Equal(TimeSpan.Zero, processor.GetLine(1).Time);
+            Assert.Equal("12:00:02.500 [8] INFO Db - query done", processor.GetLine(2).RawLine);
+        }
+
+        [Fact]
+        public void TextLogIsReadInTheEncodingOfItsByteOrderMark()
+        {
+            var processor = Logs.Open(Logs.Write("12:00:00.000 [1] INFO Net - déjà vu\r\n12:00:01.000 [2] WARN Db - über\r\n", Encoding.Unicode));
+
+            Assert.Equal(new[] { "déjà vu", "über" }, processor.Field("Message"));
+        }
+
+        [Fact]
+        public void Log4NetLogIsCutIntoItsEvents()
+        {
+            var log = "\n<log4j:event logger=\"App.Net\" timestamp=\"1765627201250\" level=\"ERROR\" thread=\"7\"><log4j:message>connection lost</log4j:message></log4j:event>\r\n" +
+                      "<log4j:event logger=\"App.Db\" timestamp=\"1765627202500\" level=\"INFO\" thread=\"8\"><log4j:message>query done\nnext line</log4j:message>" +
+                      "<log4j:properties><log4j:data name=\"host\" value=\"a\" /></log4j:properties></log4j:event>\r\n";
+            var processor = Logs.Open(Logs.Write(log, new UTF8Encoding(true)));
+
+            Assert.Equal(2, processor.Count);
+            Assert.Equal(new[] { "App.Net", "App.Db" }, processor.Field("Logger"));
+            Assert.Equal(new[] { "ERROR", "INFO" }, processor.Field("Level"));
+            Assert.Equal(new[] { "7", "8" }, processor.Field("Thread"));
+            Assert.Equal(new[] { "connection lost", "query done\nnext line" }, processor.Field("Message"));
+            Assert.Equal(DateTimeOffset.FromUnixTimeMilliseconds(1765627202500).LocalDateTime.TimeOfDay, processor.GetLine(1).Time);
+            Assert.StartsWith("<log4j:event logger=\"App.Db\"", processor.GetLine(1).RawLine);
+        }
+
+        [Fact]
+        public void PartialOpenHoldsOnlyTheLinesInsideTheWindow()
+        {
+            var start = Logs.Text.IndexOf("   at", StringComparison.Ordinal);
+            var processor = Logs.Open(Logs.Write(Logs.Text), start, Logs.Text.Length);
+
+            Assert.Equal(new[] { "   at Socket.Read()", "query done" }, processor.Field("Message"));
+        }
+    }
+}

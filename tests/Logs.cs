@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using LogGrok.Core;
+using LogGrok.IndexedFilter.Indexer;
+using Nemerle.Builtins;
+using Unity;
+using Xunit;
+
+namespace LogGrok.Tests
+{
+    /// <summary>
+    /// Logs written to temporary files and opened as DocumentManager opens them: the format that
+    /// the text module registers for the content, the document's index, and its processor.
+    /// </summary>
+    internal static class Logs
+    {
+        public const string Text =
+            "2026-12-13 12:00:01.250 [7] ERROR Net - connection lost\n" +
+            "   at Socket.Read()\n" +
+            "12:00:02.500 [8] INFO Db - query done\n";
+
+        public static IUnityContainer Container()
+        {
+            IUnityContainer container = new UnityContainer();
+            new Module.CommonLogs.Module(container).Initialize();
+            return container;
+        }
+
+        public static string Write(string text, Encoding encoding = null)
+        {
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, text, encoding ?? new UTF8Encoding(false));
+            return file;
+        }
+
+        public static LogProcessor Open(string file, long start = 0, long end = long.MaxValue)
+        {
+            LineIndexer indexer;
+            return Open(file, out indexer, start, end);
+        }
+
+        /// <summary>
+        /// The processor once it has read the whole log.
+        /// </summary>
+        public static LogProcessor Open(string file, out LineIndexer indexer, long start = 0, long end = long.MaxValue)
+        {
+            Func<Stream> open = () => new WindowStream(File.OpenRead(file), start, end);
+            LogFormat format;
+            long length;
+            using (var stream = open())
+            {
+                length = stream.Length;
+                format = Container().ResolveAll<LogFormat>().Single(f =>
+                {
+                    stream.Position = 0;
+                    return f.IsOfFormat(stream);
+                });
+            }
+            indexer = new LineIndexer(format.Meta);
+            var processor = new LogProcessor(format.CreateReader(Function<Stream>.From(open)), length, indexer);
+            Assert.True(SpinWait.SpinUntil(() => processor.Progress == 100, TimeSpan.FromSeconds(30)));
+            return processor;
+        }
+
+        public static string[] Field(this LogProcessor processor, string field)
+        {
+            return Enumerable.Range(0, processor.Count).Select(i => processor.GetLine(i)[field].ToString()).ToArray();
+        }
+
+        public static int[] Lines(this IEnumerable<LineOrProgress> items)
+        {
+            return items.OfType<LineOrProgress.Line>().Select(line => line.index).ToArray();
+        }
+    }
+}
