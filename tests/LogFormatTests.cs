@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using LogGrok.Core;
+using LogGrok.LogView;
 using Xunit;
 
 namespace LogGrok.Tests
@@ -55,6 +56,24 @@ namespace LogGrok.Tests
             var processor = Logs.Open(Logs.Write(Logs.Text), start, Logs.Text.Length);
 
             Assert.Equal(new[] { "   at Socket.Read()", "query done" }, processor.Field("Message"));
+        }
+
+        [Fact]
+        public void DocumentManagerAddsEachLoadedLogAsCurrentAndNoneForAMissingFile()
+        {
+            var manager = new DocumentManager(Logs.Container());
+            var file = Logs.Write(Logs.Text);
+            manager.LoadNew(file);
+            var missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".log");
+
+            Assert.Throws<FileNotFoundException>(() => manager.LoadNew(missing));
+            var document = Assert.Single(manager.Documents);
+            Assert.Equal(Path.GetFileName(file), document.Title);
+            Assert.Same(document, manager.CurrentDocument.Value);
+
+            manager.Close(document);
+            Assert.Empty(manager.Documents);
+            Assert.False(manager.CurrentDocument.IsSome);
         }
     }
 }

@@ -1,5 +1,5 @@
 using Microsoft.Practices.Prism.Modularity;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace LogGrok.FilterManager
 {

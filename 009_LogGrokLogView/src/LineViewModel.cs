@@ -5,8 +5,8 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Media;
-using Microsoft.Practices.ObjectBuilder2;
-using Microsoft.Practices.Unity;
+using Unity.Lifetime;
+using Unity;
 using Nemerle.Collections;
 using Nemerle.Core;
 using Nemerle.Utility;
@@ -63,6 +63,8 @@ namespace LogGrok.LogView {
                 Background = nc.Value.Background;
                 Foreground = nc.Value.Foreground;
             }
+            // Shown rows take the new colours at once.
+            OnPropertyChanged(string.Empty);
         }
 
         public Color Background { get; private set; }

@@ -24,8 +24,9 @@ namespace LogGrok.LogView {
       _coreLineProvider = coreLineProvider;
       _meta = metaInformation;
 
-      // The lambda reads CountChanged when raised, so it throws if the index provider reports
+      // An empty handler comes first, since the index provider may report from its own thread
       // before anyone subscribes here.
+      CountChanged += _ => { };
       _indexesProvider.CountChanged += c => CountChanged(c);
     }
 

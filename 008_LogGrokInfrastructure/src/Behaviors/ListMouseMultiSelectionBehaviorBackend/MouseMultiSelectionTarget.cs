@@ -317,11 +317,11 @@ namespace LogGrok.Infrastructure.Behaviors.ListMouseMultiSelectionBehaviorBacken
     void UpdateScrollContentPresenter()
     {
       // Picks the presenter whose content is the ItemsPresenter and whose ScrollViewer is the
-      // list's own, which skips presenters inside item templates.
+      // list's own, the one its template makes, which skips presenters inside item templates.
       var presenter =
         (from container in VisualTreeWalker.GetVisualChildren<ScrollContentPresenter>(_listView)
         where container.Content is ItemsPresenter
-        where container.LocateAncestor<ScrollViewer>() == _listView.LocateAncestor<ScrollViewer>()
+        where container.LocateAncestor<ScrollViewer>().TemplatedParent == _listView
         select container).FirstOrDefault();
 
       if (presenter != null)
