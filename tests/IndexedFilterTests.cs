@@ -2,7 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using LogGrok.Core;
+using LogGrok.FilterManager;
 using LogGrok.IndexedFilter.Indexer;
+using LogGrok.LogView;
+using LogGrok.Search;
 using Xunit;
 
 namespace LogGrok.Tests
@@ -74,6 +77,45 @@ namespace LogGrok.Tests
             filter.SetTicked("Thread", new Text("1"), false);
             var passed = filter.GetFilteredLinesProvider().GetLines(100000).Lines();
             Assert.Equal(Enumerable.Range(100000, 50000).Where(i => i % 3 == 2), passed);
+        }
+
+        [Fact]
+        public void FilterManagerIntersectsTheIndexedFilterWithTheSearch()
+        {
+            LogProcessor processor;
+            var indexedFilter = Filter(Log, out processor);
+            var searchFilter = new SearchFilter(processor);
+            var manager = new FilterManager.FilterManager(new IFilter[] { indexedFilter, searchFilter });
+            var client = new Client();
+            manager.RegisterClient(client);
+
+            indexedFilter.SetTicked("Severity", new Text("INFO"), false);
+            Logs.Reset(searchFilter, "ERROR", SearchOptions.CaseSensitive);
+            var result = client.Provider;
+            Assert.True(SpinWait.SpinUntil(() => result.Progress == 100, 10000));
+            Assert.Equal(new[] { 1, 2 }, result.Fetch(0, result.Count));
+
+            Logs.Reset(searchFilter, string.Empty, SearchOptions.None);
+            indexedFilter.SetTicked("Severity", new Text("INFO"), true);
+            Assert.True(client.IsReset);
+        }
+
+        private class Client : ILineViewModelProviderAcceptor
+        {
+            public DynamicFilteredLinesProvider Provider { get; private set; }
+
+            public bool IsReset { get; private set; }
+
+            public void SetItemProvider(DynamicFilteredLinesProvider itemProvider)
+            {
+                Provider = itemProvider;
+                IsReset = false;
+            }
+
+            public void ResetFilter()
+            {
+                IsReset = true;
+            }
         }
     }
 }

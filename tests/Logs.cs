@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using LogGrok.Core;
 using LogGrok.IndexedFilter.Indexer;
+using LogGrok.Search;
 using Nemerle.Builtins;
 using Unity;
 using Xunit;
@@ -64,6 +66,14 @@ namespace LogGrok.Tests
             var processor = new LogProcessor(format.CreateReader(Function<Stream>.From(open)), length, indexer);
             Assert.True(SpinWait.SpinUntil(() => processor.Progress == 100, TimeSpan.FromSeconds(30)));
             return processor;
+        }
+
+        /// <summary>
+        /// SearchFilter.Reset is internal to the search part, which the search document calls.
+        /// </summary>
+        public static void Reset(SearchFilter filter, string text, SearchOptions options)
+        {
+            typeof(SearchFilter).GetMethod("Reset", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(filter, new object[] { text, options });
         }
 
         public static string[] Field(this LogProcessor processor, string field)

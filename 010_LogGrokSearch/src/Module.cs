@@ -3,7 +3,9 @@ using LogGrok.IndexedFilter;
 using LogGrok.Infrastructure;
 using LogGrok.LogView;
 using Microsoft.Practices.Prism.Modularity;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
+using Unity.Lifetime;
 
 namespace LogGrok.Search
 {

@@ -2,7 +2,8 @@ using System;
 using LogGrok.Core;
 using LogGrok.IndexedFilter;
 using LogGrok.LogView;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 
 namespace LogGrok.Search
 {
