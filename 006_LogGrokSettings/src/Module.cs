@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using LogGrok.Core;
 using Microsoft.Practices.Prism.Modularity;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
+using Unity.Lifetime;
 
 namespace LogGrok.Settings
 {

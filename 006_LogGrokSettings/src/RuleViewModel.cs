@@ -50,6 +50,14 @@ namespace LogGrok.Settings
                 areaViewModel.PropertyChanged += (_1, _2) => OnPropertyChanged("SearchAreas");
                 return areaViewModel;
             }
+            // The named colours, with the given one added under its own code when it has no name.
+            ObservableCollection<ColorViewModel> CreateListOfColorsWithColor(Color color)
+            {
+                var list = new ObservableCollection<ColorViewModel>(names.Zip(colors, (name, c) => new ColorViewModel(name, c)));
+                if (!colors.Contains(color))
+                    list.Add(new ColorViewModel(color.ToString(), color));
+                return list;
+            }
         }
 
         public string Name

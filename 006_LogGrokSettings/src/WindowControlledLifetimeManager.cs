@@ -1,11 +1,11 @@
 using System;
 using System.Linq;
 using System.Windows;
-using Microsoft.Practices.Unity;
+using Unity.Lifetime;
 
 namespace LogGrok.Settings
 {
-  public class WindowControlledLifetimeManager : LifetimeManager
+  public class WindowControlledLifetimeManager : LifetimeManager, ITypeLifetimeManager
   {
     /// <summary>
     /// Weak reference so the manager never keeps a closed dialog alive.
@@ -14,26 +14,31 @@ namespace LogGrok.Settings
 
     public WindowControlledLifetimeManager() { _weak = null; }
 
-    public override object GetValue()
+    public override object GetValue(ILifetimeContainer container = null)
     {
       if (_weak == null)
-        return null;
+        return NoValue;
 
       Window win;
       var refResult = _weak.TryGetTarget(out win) ? win : null;
       // A window still referenced but already closed drops out of the application's window list,
-      // so a closed dialog yields null and Unity builds a new one.
-      return refResult != null && Application.Current.Windows.Cast<Window>().Contains(refResult) ? refResult : null;
+      // so a closed dialog yields NoValue and Unity builds a new one.
+      return refResult != null && Application.Current.Windows.Cast<Window>().Contains(refResult) ? refResult : NoValue;
     }
 
-    public override void SetValue(object newValue)
+    public override void SetValue(object newValue, ILifetimeContainer container = null)
     {
       _weak = newValue == null ? null : new WeakReference<Window>((Window)newValue);
     }
 
-    public override void RemoveValue()
+    public override void RemoveValue(ILifetimeContainer container = null)
     {
       _weak = null;
+    }
+
+    protected override LifetimeManager OnCreateLifetimeManager()
+    {
+      return new WindowControlledLifetimeManager();
     }
   }
 }
