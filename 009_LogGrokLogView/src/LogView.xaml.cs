@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using LogGrok.Infrastructure.Controls;
 using Microsoft.Practices.Prism.PubSubEvents;
 
 namespace LogGrok.LogView {
@@ -9,16 +8,15 @@ namespace LogGrok.LogView {
 	public partial class LogView : UserControl {
 		/// <summary>
 		/// Loads the log view layout, including the progress bar.
-		/// While shown, the view answers its view model's requests to bring a row into view.
+		/// The view answers the requests to bring a row into view of whichever view model it currently shows;
+		/// a shared template keeps one view and only changes its DataContext, so it follows DataContextChanged.
 		/// </summary>
 		public LogView() {
 			InitializeComponent();
-			Loaded += (sender, e) => NavigateToLineRequest.Navigate += OnNavigate;
-			Unloaded += (sender, e) => NavigateToLineRequest.Navigate -= OnNavigate;
-		}
-
-		private NavigateToLineRequest NavigateToLineRequest {
-			get { return ((ILogNavigation)DataContext).NavigateToLineRequest; }
+			DataContextChanged += (sender, e) => {
+				if (e.OldValue is ILogNavigation previous) previous.NavigateToLineRequest.Navigate -= OnNavigate;
+				if (e.NewValue is ILogNavigation current) current.NavigateToLineRequest.Navigate += OnNavigate;
+			};
 		}
 
 		private void OnNavigate(object sender, DataEventArgs<int> e) {
