@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using LogGrok.Core;
@@ -6,6 +7,7 @@ using LogGrok.FilterManager;
 using LogGrok.IndexedFilter.Indexer;
 using LogGrok.LogView;
 using LogGrok.Search;
+using Unity;
 using Xunit;
 
 namespace LogGrok.Tests
@@ -98,6 +100,32 @@ namespace LogGrok.Tests
             Logs.Reset(searchFilter, string.Empty, SearchOptions.None);
             indexedFilter.SetTicked("Severity", new Text("INFO"), true);
             Assert.True(client.IsReset);
+        }
+
+        [Fact]
+        public void FilterSetWhileTheLogLoadsShowsEveryMatchingLineOnceTheLoadEnds()
+        {
+            var file = Logs.Write(Log);
+            var processor = Logs.Open(file);
+            var format = Logs.Container().ResolveAll<LogFormat>().Single(f =>
+            {
+                using (var stream = File.OpenRead(file))
+                    return f.IsOfFormat(stream);
+            });
+            var indexer = new LineIndexer(format.Meta);
+            var filter = new IndexedFilter.IndexedFilter(indexer);
+            var client = new Client();
+            new FilterManager.FilterManager(new IFilter[] { filter }).RegisterClient(client);
+
+            indexer.Add(0, processor.GetLine(0));
+            indexer.Add(1, processor.GetLine(1));
+            filter.SetTicked("Severity", new Text("INFO"), false);
+            for (var index = 2; index < processor.Count; index++)
+                indexer.Add(index, processor.GetLine(index));
+            indexer.Finish();
+
+            Assert.True(SpinWait.SpinUntil(() => client.Provider.Count == 3, 10000));
+            Assert.Equal(new[] { 1, 2, 4 }, client.Provider.Fetch(0, 2));
         }
 
         private class Client : ILineViewModelProviderAcceptor

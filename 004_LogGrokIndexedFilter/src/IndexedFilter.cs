@@ -21,6 +21,8 @@ namespace LogGrok.IndexedFilter
         public IndexedFilter(LineIndexer indexer)
         {
             _indexer = indexer;
+            // A filter set while the log loads covered only the lines indexed then.
+            _indexer.Finished += () => { if (Enabled) Changed(); };
         }
 
         public event Action Changed = () => { };

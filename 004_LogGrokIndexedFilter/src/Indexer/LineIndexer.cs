@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -34,6 +35,11 @@ namespace LogGrok.IndexedFilter.Indexer
                 _counts[position] = new CountsIndex<Text>();
             }
         }
+
+        /// <summary>
+        /// Told once the last line of the log is indexed.
+        /// </summary>
+        public event Action Finished = () => { };
 
         /// <summary>
         /// How many lines are indexed so far.
@@ -76,6 +82,7 @@ namespace LogGrok.IndexedFilter.Indexer
                         _counts[position].Finish(_trees[position]);
                 }
             }
+            Finished();
         }
 
         internal IList<Text> GetValues(string fieldName)
