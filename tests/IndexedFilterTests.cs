@@ -7,7 +7,6 @@ using LogGrok.FilterManager;
 using LogGrok.IndexedFilter.Indexer;
 using LogGrok.LogView;
 using LogGrok.Search;
-using Unity;
 using Xunit;
 
 namespace LogGrok.Tests
@@ -107,12 +106,9 @@ namespace LogGrok.Tests
         {
             var file = Logs.Write(Log);
             var processor = Logs.Open(file);
-            var format = Logs.Container().ResolveAll<LogFormat>().Single(f =>
-            {
-                using (var stream = File.OpenRead(file))
-                    return f.IsOfFormat(stream);
-            });
-            var indexer = new LineIndexer(format.Meta);
+            LineIndexer indexer;
+            using (var stream = File.OpenRead(file))
+                indexer = new LineIndexer(Logs.FormatOf(stream).Meta);
             var filter = new IndexedFilter.IndexedFilter(indexer);
             var client = new Client();
             new FilterManager.FilterManager(new IFilter[] { filter }).RegisterClient(client);

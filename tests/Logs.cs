@@ -56,16 +56,24 @@ namespace LogGrok.Tests
             using (var stream = open())
             {
                 length = stream.Length;
-                format = Container().ResolveAll<LogFormat>().Single(f =>
-                {
-                    stream.Position = 0;
-                    return f.IsOfFormat(stream);
-                });
+                format = FormatOf(stream);
             }
             indexer = new LineIndexer(format.Meta);
             var processor = new LogProcessor(format.CreateReader(Function<Stream>.From(open)), length, indexer);
             Assert.True(SpinWait.SpinUntil(() => processor.Progress == 100, TimeSpan.FromSeconds(30)));
             return processor;
+        }
+
+        /// <summary>
+        /// The one format that the text module registers for the content.
+        /// </summary>
+        public static LogFormat FormatOf(Stream stream)
+        {
+            return Container().ResolveAll<LogFormat>().Single(f =>
+            {
+                stream.Position = 0;
+                return f.IsOfFormat(stream);
+            });
         }
 
         /// <summary>
