@@ -1,19 +1,28 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using LogGrok.Core;
+using LogGrok.IndexedFilter.Indexer;
+using LogGrok.LogParserBase;
 using LogGrok.LogView;
+using Nemerle.Builtins;
+using Nemerle.Core;
+using Unity;
 using Xunit;
 
 namespace LogGrok.Tests
 {
     public class LogFormatTests
     {
-        [Fact]
-        public void TextLogGivesEachLineItsFieldsAndTime()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TextLogGivesEachLineItsFieldsAndTime(bool shortReads)
         {
-            var processor = Logs.Open(Logs.Write(Logs.Text));
+            var processor = Logs.Open(Logs.Write(Logs.Text), shortReads: shortReads);
 
             Assert.Equal(3, processor.Count);
             Assert.Equal(new[] { "7", "", "8" }, processor.Field("Thread"));
@@ -32,21 +41,35 @@ namespace LogGrok.Tests
             Assert.Equal(new[] { "déjà vu", "über" }, processor.Field("Message"));
         }
 
-        [Fact]
-        public void Log4NetLogIsCutIntoItsEvents()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Log4NetLogIsCutIntoItsEvents(bool shortReads)
         {
             var log = "\n<log4j:event logger=\"App.Net\" timestamp=\"1765627201250\" level=\"ERROR\" thread=\"7\"><log4j:message>connection lost</log4j:message></log4j:event>\r\n" +
                       "<log4j:event logger=\"App.Db\" timestamp=\"1765627202500\" level=\"INFO\" thread=\"8\"><log4j:message>query done\nnext line</log4j:message>" +
                       "<log4j:properties><log4j:data name=\"host\" value=\"a\" /></log4j:properties></log4j:event>\r\n";
-            var processor = Logs.Open(Logs.Write(log, new UTF8Encoding(true)));
+            LineIndexer indexer;
+            var processor = Logs.Open(Logs.Write(log, new UTF8Encoding(true)), out indexer, shortReads: shortReads);
 
             Assert.Equal(2, processor.Count);
+            Assert.Equal(new[] { "7", "8" }, new IndexedFilter.IndexedFilter(indexer).GetValueCounts("Thread").Select(pair => pair.Key.ToString()).OrderBy(value => value));
             Assert.Equal(new[] { "App.Net", "App.Db" }, processor.Field("Logger"));
             Assert.Equal(new[] { "ERROR", "INFO" }, processor.Field("Level"));
             Assert.Equal(new[] { "7", "8" }, processor.Field("Thread"));
             Assert.Equal(new[] { "connection lost", "query done\nnext line" }, processor.Field("Message"));
             Assert.Equal(DateTimeOffset.FromUnixTimeMilliseconds(1765627202500).LocalDateTime.TimeOfDay, processor.GetLine(1).Time);
             Assert.StartsWith("<log4j:event logger=\"App.Db\"", processor.GetLine(1).RawLine);
+        }
+
+        [Fact]
+        public void TextLineThatNoRegexMatchesIsReadAsTheEmptyLine()
+        {
+            var file = Logs.Write(Logs.Text);
+            var type = typeof(Module.CommonLogs.Module).Assembly.GetType("LogGrok.Module.CommonLogs.RegexBasedLineReader");
+            var arguments = new object[] { Function<Stream>.From(() => File.OpenRead(file)), Encoding.UTF8, list<Regex>.FromArray(new Regex("^none$")), Logs.Container().Resolve<MetaInformation>("Text") };
+            using (var reader = (ILineReader)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public, null, arguments, null))
+                Assert.Equal(string.Empty, reader.ReadLineAt(0, 20).RawLine);
         }
 
         [Fact]

@@ -39,18 +39,19 @@ namespace LogGrok.Tests
             return file;
         }
 
-        public static LogProcessor Open(string file, long start = 0, long end = long.MaxValue)
+        public static LogProcessor Open(string file, long start = 0, long end = long.MaxValue, bool shortReads = false)
         {
             LineIndexer indexer;
-            return Open(file, out indexer, start, end);
+            return Open(file, out indexer, start, end, shortReads);
         }
 
         /// <summary>
-        /// The processor once it has read the whole log.
+        /// The processor once it has read the whole log; with shortReads, its streams give at most
+        /// 16 bytes a read, as a stream may.
         /// </summary>
-        public static LogProcessor Open(string file, out LineIndexer indexer, long start = 0, long end = long.MaxValue)
+        public static LogProcessor Open(string file, out LineIndexer indexer, long start = 0, long end = long.MaxValue, bool shortReads = false)
         {
-            Func<Stream> open = () => new WindowStream(File.OpenRead(file), start, end);
+            Func<Stream> open = () => shortReads ? new ShortReadStream(File.OpenRead(file), start, end) : new WindowStream(File.OpenRead(file), start, end);
             LogFormat format;
             long length;
             using (var stream = open())
@@ -82,6 +83,18 @@ namespace LogGrok.Tests
         public static void Reset(SearchFilter filter, string text, SearchOptions options)
         {
             typeof(SearchFilter).GetMethod("Reset", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(filter, new object[] { text, options });
+        }
+
+        private class ShortReadStream : WindowStream
+        {
+            public ShortReadStream(Stream stream, long start, long end) : base(stream, start, end)
+            {
+            }
+
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                return base.Read(buffer, offset, Math.Min(count, 16));
+            }
         }
 
         public static string[] Field(this LogProcessor processor, string field)

@@ -120,7 +120,11 @@ namespace LogGrok.Module.CommonLogs {
                 // overwrite lines not yet consumed.
                 byte[] byteBuffer = new byte[4194304];
                 
-                int bytesRead = _stream.Read(byteBuffer, 0, byteBuffer.Length);
+                // Read may return fewer bytes than requested, so it is called until the buffer is
+                // full or the stream ends: a short read would otherwise end a line early.
+                int bytesRead = 0, got;
+                while (bytesRead < byteBuffer.Length && (got = _stream.Read(byteBuffer, bytesRead, byteBuffer.Length - bytesRead)) > 0)
+                    bytesRead += got;
                 IntRange[] rangesInBuffer = GetRangesBuffer(byteBuffer, bytesRead, rPattern, nPattern, minusPattern, andPattern);
                 // With no break found, everything after the leading break bytes is one line and
                 // the whole read is consumed. A line longer than the buffer is split across

@@ -70,8 +70,12 @@ namespace LogGrok.Module.CommonLogs
             // fails, when the array is allocated.
             var length = Convert.ToInt32(checked(endOffset - beginOffset));
             var buffer = new byte[length];
-            _stream.Read(buffer, 0, length);
-            var s = Encoding.UTF8.GetString(buffer);
+            // Read may return fewer bytes than requested, so it is called until the span is read
+            // or the stream ends.
+            int read = 0, got;
+            while (read < length && (got = _stream.Read(buffer, read, length - read)) > 0)
+                read += got;
+            var s = Encoding.UTF8.GetString(buffer, 0, read);
             var line = new Log4NetLine(TimeSpan.Zero, s, _parser);
             line.Time = line.GetFields().Field0.TimeOfDay;
             line.RawLine = s;
@@ -211,9 +215,13 @@ namespace LogGrok.Module.CommonLogs
                 // that may belong to an earlier, longer record.
                 if (_buffer.Length < length)
                     _buffer = new byte[length];
-                stream.Read(_buffer, 0, length);
+                // Read may return fewer bytes than requested, so it is called until the record is
+                // read or the stream ends, and only the bytes read are decoded.
+                int read = 0, got;
+                while (read < length && (got = stream.Read(_buffer, read, length - read)) > 0)
+                    read += got;
                 stream.Position = originalPosition;
-                var s = Encoding.UTF8.GetString(_buffer, 0, length);
+                var s = Encoding.UTF8.GetString(_buffer, 0, read);
                 var line = new Log4NetLine(TimeSpan.Zero, s, _reader._parser);
                 line.Time = line.GetFields().Field0.TimeOfDay;
                 line.RawLine = s;

@@ -60,7 +60,7 @@ namespace LogGrok.Module.CommonLogs
         private static bool IsLog4Net(Stream stream)
         {
             var start = new char[256];
-            var read = new StreamReader(stream, Encoding.UTF8, false).Read(start, 0, start.Length);
+            var read = new StreamReader(stream, Encoding.UTF8, false).ReadBlock(start, 0, start.Length);
             return new string(start, 0, read).TrimStart().StartsWith("<" + Log4NetPrefix + ":event", StringComparison.Ordinal);
         }
 

@@ -146,8 +146,12 @@ namespace LogGrok.Module.CommonLogs {
       
       stream.Position = beginOffset;
       
-      // Read may return fewer bytes than requested, so only the bytes actually read are decoded.
-      length = stream.Read(buffer, 0, length);
+      // Read may return fewer bytes than requested, so it is called until the range is read or the
+      // stream ends; only the bytes actually read are decoded.
+      int read = 0, got;
+      while (read < length && (got = stream.Read(buffer, read, length - read)) > 0)
+        read += got;
+      length = read;
       
       // Trailing newline characters are trimmed before matching so the regexes see the bare line
       // text.
@@ -213,7 +217,7 @@ namespace LogGrok.Module.CommonLogs {
 
     private Line CreateLine(Nemerle.Builtins.Tuple<Match, Regex> matchAndRegex, string lineText, byte[] buffer, int startIndex, bool onlyIndexed)
     {
-      if (matchAndRegex.Field0 == null)
+      if (matchAndRegex == null)
         return EmptyLine;
 
       int[][] matches = _matchesGetter(matchAndRegex.Field0);

@@ -42,8 +42,9 @@ namespace LogGrok.LogParserBase
                         yield return position + i;
                 }
 
-                // The next read starts where a match could still begin, so none is cut in two.
-                if (read < buffer.Length || last < 0)
+                // The next read starts where a match could still begin, so none is cut in two. A read
+                // shorter than the buffer need not be the end; one too short to hold the text is.
+                if (last < 0)
                     break;
                 previous = buffer[last];
                 position += last + 1;
