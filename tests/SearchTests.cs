@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading;
 using LogGrok.Core;
+using LogGrok.Infrastructure.Controls;
 using LogGrok.Search;
 using Xunit;
 
@@ -20,6 +21,12 @@ namespace LogGrok.Tests
             Assert.Empty(processor.GetLineWithText("SOCKET", SearchOptions.CaseSensitive, 0).Lines());
             Assert.Equal(new[] { 0, 2 }, processor.GetLineWithText(@"(lost|done)$", SearchOptions.RegEx, 0).Lines());
             Assert.Equal(new[] { 2 }, processor.GetLineWithText("o", SearchOptions.None, 2).Lines());
+        }
+
+        [Fact]
+        public void PickingAResultBeforeAnyViewListensMovesNothingAndThrowsNothing()
+        {
+            new NavigateToLineRequest().Raise(1);
         }
 
         [Fact]

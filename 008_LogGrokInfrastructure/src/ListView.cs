@@ -66,7 +66,8 @@ namespace LogGrok.Infrastructure
 
     protected override void OnSelectionChanged(SelectionChangedEventArgs e)
     {
-      if(SelectedIndex > 0)
+      base.OnSelectionChanged(e);
+      if(SelectedIndex >= 0)
         this.Items.MoveCurrentToPosition(SelectedIndex);
         
       this.ReadOnlySelectedItems = this.SelectedItems;
@@ -113,7 +114,7 @@ namespace LogGrok.Infrastructure
                             {
                                 var selectedUIElementContaner = (UIElement)selectedContainer;
                     
-                                if(ReferenceEquals(Keyboard.FocusedElement, selectedUIElementContaner))
+                                if(!ReferenceEquals(Keyboard.FocusedElement, selectedUIElementContaner))
                                     selectedUIElementContaner.Focus();
 
                                 base.OnKeyDown(e);

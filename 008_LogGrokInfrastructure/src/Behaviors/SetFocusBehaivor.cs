@@ -27,13 +27,19 @@ namespace LogGrok.Infrastructure.Behaviors
     private static void OnFocusedChanged( DependencyObject d, DependencyPropertyChangedEventArgs args ) {
         // Only FrameworkElement targets work; any other DependencyObject fails this cast.
         var element = (FrameworkElement)d;
-        // Focus waits for Loaded because an element not yet in the tree cannot take focus. The
-        // value tested is the one captured when the property changed.
-        element.Loaded += (sender, e) => {
-              if( (bool)args.NewValue )
-                element.Focus();             
-           };
+        // Focus waits for Loaded because an element not yet in the tree cannot take focus; a
+        // loaded element takes it at once. The one Loaded handler tests the value at that time.
+        element.Loaded -= OnLoaded;
+        element.Loaded += OnLoaded;
+        if( element.IsLoaded && (bool)args.NewValue )
+          element.Focus();
       }
+
+    private static void OnLoaded( object sender, RoutedEventArgs e ) {
+      var element = (FrameworkElement)sender;
+      if( GetFocused( element ) )
+        element.Focus();
+    }
 
     ///<summary>Sets the Focused property.</summary>
     public static void SetFocused( DependencyObject element, bool value ) {

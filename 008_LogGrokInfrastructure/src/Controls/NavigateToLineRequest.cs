@@ -8,11 +8,12 @@ namespace LogGrok.Infrastructure.Controls
     public event EventHandler<DataEventArgs<int>> Navigate;
 
     /// <summary>
-    /// The line number is passed to handlers as the DataEventArgs payload.
+    /// The line number is passed to handlers as the DataEventArgs payload; with no view listening
+    /// yet, nothing happens.
     /// </summary>
     public void Raise(int line)
     {
-      Navigate(this, new DataEventArgs<int>(line)); 
+      Navigate?.Invoke(this, new DataEventArgs<int>(line));
     }
   }
 }

@@ -86,9 +86,21 @@ namespace LogGrok.Infrastructure.Behaviors.ListMouseMultiSelectionBehaviorBacken
             }
         }
 
-        public Brush Brush { get; set; }
+        private Brush _brush;
 
-        public Pen Pen { get; set; }
+        private Pen _pen;
+
+        public Brush Brush
+        {
+            get { return _brush; }
+            set { _brush = value; if (_adorner != null) _adorner.Brush = value; }
+        }
+
+        public Pen Pen
+        {
+            get { return _pen; }
+            set { _pen = value; if (_adorner != null) _adorner.Pen = value; }
+        }
 
         /// <summary>
         /// Reads and writes the current SelectionAdorner, so it is valid only while attached with a
@@ -115,8 +127,8 @@ namespace LogGrok.Infrastructure.Behaviors.ListMouseMultiSelectionBehaviorBacken
         }
 
         /// <summary>
-        /// Brush and Pen are copied once, when the adorner is created; later changes take effect
-        /// only after the next Detach and Attach.
+        /// Brush and Pen are copied to the adorner when it is created; later changes reach it
+        /// through their setters.
         /// </summary>
         public void Attach()
         {

@@ -54,9 +54,9 @@ namespace LogGrok.Infrastructure.Behaviors.ListMouseMultiSelectionBehaviorBacken
 				{
 					// A non-visual element such as a content element has no visual parent, so the
 					// walk climbs the logical tree to the nearest Visual and continues from that
-					// Visual's visual parent.
+					// Visual, which is checked like any other.
 					var logicalVisual = current.FindLogicalAncestor<Visual>();
-					current = logicalVisual.IsSome ? VisualTreeHelper.GetParent(logicalVisual.Value) : null;
+					current = logicalVisual.IsSome ? logicalVisual.Value : null;
 				}
 			}
 			// The loop exits on null, a T, or lastCheckedParent; only the T case yields Some, so
