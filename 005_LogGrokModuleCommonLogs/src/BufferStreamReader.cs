@@ -10,6 +10,7 @@ namespace LogGrok.Module.CommonLogs {
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
     using System.Text;
+    using LogGrok.LogParserBase;
     using IntRange = Nemerle.Builtins.Tuple<int, int>;
     using LongRange = Nemerle.Builtins.Tuple<long, long>;
     using BufferChunk = Nemerle.Builtins.Tuple<System.Collections.Generic.IEnumerable<Nemerle.Builtins.Tuple<int, int>>, byte[], long>;
@@ -120,11 +121,9 @@ namespace LogGrok.Module.CommonLogs {
                 // overwrite lines not yet consumed.
                 byte[] byteBuffer = new byte[4194304];
                 
-                // Read may return fewer bytes than requested, so it is called until the buffer is
-                // full or the stream ends: a short read would otherwise end a line early.
-                int bytesRead = 0, got;
-                while (bytesRead < byteBuffer.Length && (got = _stream.Read(byteBuffer, bytesRead, byteBuffer.Length - bytesRead)) > 0)
-                    bytesRead += got;
+                // Read may return fewer bytes than requested, so the buffer is filled until the
+                // stream ends: a short read would otherwise end a line early.
+                int bytesRead = _stream.ReadFully(byteBuffer, byteBuffer.Length);
                 IntRange[] rangesInBuffer = GetRangesBuffer(byteBuffer, bytesRead, rPattern, nPattern, minusPattern, andPattern);
                 // With no break found, everything after the leading break bytes is one line and
                 // the whole read is consumed. A line longer than the buffer is split across

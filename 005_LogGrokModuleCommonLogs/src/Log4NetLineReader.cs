@@ -72,9 +72,7 @@ namespace LogGrok.Module.CommonLogs
             var buffer = new byte[length];
             // Read may return fewer bytes than requested, so it is called until the span is read
             // or the stream ends.
-            int read = 0, got;
-            while (read < length && (got = _stream.Read(buffer, read, length - read)) > 0)
-                read += got;
+            var read = _stream.ReadFully(buffer, length);
             var s = Encoding.UTF8.GetString(buffer, 0, read);
             var line = new Log4NetLine(TimeSpan.Zero, s, _parser);
             line.Time = line.GetFields().Field0.TimeOfDay;
@@ -217,9 +215,7 @@ namespace LogGrok.Module.CommonLogs
                     _buffer = new byte[length];
                 // Read may return fewer bytes than requested, so it is called until the record is
                 // read or the stream ends, and only the bytes read are decoded.
-                int read = 0, got;
-                while (read < length && (got = stream.Read(_buffer, read, length - read)) > 0)
-                    read += got;
+                var read = stream.ReadFully(_buffer, length);
                 stream.Position = originalPosition;
                 var s = Encoding.UTF8.GetString(_buffer, 0, read);
                 var line = new Log4NetLine(TimeSpan.Zero, s, _reader._parser);

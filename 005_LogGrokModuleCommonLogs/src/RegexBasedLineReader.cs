@@ -148,10 +148,7 @@ namespace LogGrok.Module.CommonLogs {
       
       // Read may return fewer bytes than requested, so it is called until the range is read or the
       // stream ends; only the bytes actually read are decoded.
-      int read = 0, got;
-      while (read < length && (got = stream.Read(buffer, read, length - read)) > 0)
-        read += got;
-      length = read;
+      length = stream.ReadFully(buffer, length);
       
       // Trailing newline characters are trimmed before matching so the regexes see the bare line
       // text.
