@@ -26,9 +26,9 @@ namespace LogGrok.FilterManager
         /// <summary>
         /// Views registered later only see the next result, not the current one.
         /// </summary>
-        public void RegisterClient(ILineViewModelProviderAcceptor logFilter)
+        public void RegisterClient(ILineViewModelProviderAcceptor client)
         {
-            _clients.Add(logFilter);
+            _clients.Add(client);
         }
 
         private void UpdateLines()

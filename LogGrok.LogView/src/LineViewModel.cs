@@ -27,7 +27,7 @@ namespace LogGrok.LogView {
             _line = new LineWithNonLazyRawLine(lineFactory);
             // Every field named in meta is read now. A duplicate field name makes ToDictionary
             // throw.
-            _fields = (from field in meta.Fields select field.FieldName).ToDictionary(_ => _, name => (object)_line[name]);
+            _fields = (from field in meta.Fields select field.FieldName).ToDictionary(name => name, name => (object)_line[name]);
             _textColorizer = textColorizer;
             // Hours, minutes, seconds and milliseconds of the TimeSpan; whole days are dropped.
             // For example, 1.02:03:04.5678 gives "02:03:04.567".
@@ -55,13 +55,13 @@ namespace LogGrok.LogView {
         }
 
         private void UpdateColors(object _, EventArgs __) {
-            option<TextColor> nc = _textColorizer.GetTextColor(_line);
-            HasTextColor = nc.IsSome;
+            option<TextColor> textColor = _textColorizer.GetTextColor(_line);
+            HasTextColor = textColor.IsSome;
             // With no colour, Background and Foreground keep their earlier values, so readers must
             // check HasTextColor first.
             if (HasTextColor) {
-                Background = nc.Value.Background;
-                Foreground = nc.Value.Foreground;
+                Background = textColor.Value.Background;
+                Foreground = textColor.Value.Foreground;
             }
             // Shown rows take the new colours at once.
             OnPropertyChanged(string.Empty);

@@ -272,21 +272,21 @@ namespace LogGrok.Module.CommonLogs {
             for (int idx = 0; idx < (length + 7) / 8; ++idx) 
             {
                 ulong v = ints[idx];
-                ulong masked13 = v ^ nPattern;
+                ulong maskedN = v ^ nPattern;
                 bool found;
-                // Zero-lane test: a lane of masked13 is zero exactly where v holds the pattern
+                // Zero-lane test: a lane of maskedN is zero exactly where v holds the pattern
                 // character, and (x - ones-per-lane) & ~x & 0x80-per-lane is nonzero only when
                 // some lane of x is zero. For one-byte encodings these constants are
                 // 0x0101010101010101 and 0x8080808080808080. A hit only says the word holds a
                 // break; the loop below finds where.
-                if ((masked13 - minusPattern & ~masked13 & andPattern) != 0UL)
+                if ((maskedN - minusPattern & ~maskedN & andPattern) != 0UL)
                 {
                     found = true;
                 }
                 else
                 {
-                    ulong masked10 = v ^ rPattern;
-                    found = (masked10 - minusPattern & ~masked10 & andPattern) != 0UL;
+                    ulong maskedR = v ^ rPattern;
+                    found = (maskedR - minusPattern & ~maskedR & andPattern) != 0UL;
                 }
                 if (found)
                 {
@@ -313,26 +313,26 @@ namespace LogGrok.Module.CommonLogs {
         /// </summary>
         private static Patterns GetPatterns(byte[] r, byte[] n)
         {
-                int r8 = r.Length;
+                int charSize = r.Length;
                 int i = 0;
-                byte[] ra = new byte[8];
-                byte[] na = new byte[8];
-                byte[] rInvA = new byte[8];
-                byte[] minusA = new byte[8];
+                byte[] rBytes = new byte[8];
+                byte[] nBytes = new byte[8];
+                byte[] minusBytes = new byte[8];
+                byte[] andBytes = new byte[8];
                 while (i < 8)
                 {
-                    Buffer.BlockCopy(r, 0, ra, i, r8);
-                    Buffer.BlockCopy(n, 0, na, i, r8);
-                    rInvA[i + r8 - 1] = 1;
-                    minusA[i] = 128;
-                    i += r8;
+                    Buffer.BlockCopy(r, 0, rBytes, i, charSize);
+                    Buffer.BlockCopy(n, 0, nBytes, i, charSize);
+                    minusBytes[i + charSize - 1] = 1;
+                    andBytes[i] = 128;
+                    i += charSize;
                 }
-                ulong rPattern = BitConverter.ToUInt64(ra, 0);
-                ulong nPattern = BitConverter.ToUInt64(na, 0);
-                ulong hasNotRegister = ToLongBE(rInvA);
-                ulong minusPattern = ToLongBE(minusA);
+                ulong rPattern = BitConverter.ToUInt64(rBytes, 0);
+                ulong nPattern = BitConverter.ToUInt64(nBytes, 0);
+                ulong minusPattern = ToLongBE(minusBytes);
+                ulong andPattern = ToLongBE(andBytes);
                 
-                return new Patterns(rPattern, nPattern, hasNotRegister, minusPattern);
+                return new Patterns(rPattern, nPattern, minusPattern, andPattern);
         }
         
         private static ulong ToLongBE(byte[] value)

@@ -27,9 +27,9 @@ namespace LogGrok.Settings
             OriginalRule = rule;
 
             // Every public static property of Colors is offered as a named choice.
-            PropertyInfo[] types = typeof(Colors).GetProperties(BindingFlags.Static | BindingFlags.Public);
-            IEnumerable<Color> colors = types.Select(x => (Color)x.GetValue(null));
-            IEnumerable<string> names = types.Select(x => x.Name);
+            PropertyInfo[] properties = typeof(Colors).GetProperties(BindingFlags.Static | BindingFlags.Public);
+            IEnumerable<Color> colors = properties.Select(x => (Color)x.GetValue(null));
+            IEnumerable<string> names = properties.Select(x => x.Name);
 
             SearchAreas = new ObservableCollection<SearchAreaViewModel>(metaInformation.Fields.Select(CreateSearchAreaViewModel));
             ForegroundColors = CreateListOfColorsWithColor(rule.TextColor.Foreground);
@@ -47,7 +47,7 @@ namespace LogGrok.Settings
                 var areaViewModel = new SearchAreaViewModel(fieldDescription.FieldHeader, fieldDescription.FieldName, rule.SearchAreas);
                 // Re-raising on the parent lets views bound to SearchAreas refresh when a single
                 // box is ticked.
-                areaViewModel.PropertyChanged += (_1, _2) => OnPropertyChanged("SearchAreas");
+                areaViewModel.PropertyChanged += (sender, e) => OnPropertyChanged("SearchAreas");
                 return areaViewModel;
             }
             // The named colours, with the given one added under its own code when it has no name.

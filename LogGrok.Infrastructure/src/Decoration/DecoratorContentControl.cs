@@ -15,17 +15,17 @@ namespace LogGrok.Infrastructure.Decoration
       {
           // The override keeps ContentControl's own change callback and adds coercion, so the
           // shown content is the decorator whenever one is set.
-          var callback = new FrameworkPropertyMetadata( null, 
+          var metadata = new FrameworkPropertyMetadata( null, 
                                             ContentControl.ContentProperty.GetMetadata(typeof(ContentControl)).PropertyChangedCallback,
-                                            CoerseContent );
+                                            CoerceContent );
                                         
-          ContentControl.ContentProperty.OverrideMetadata(typeof(DecoratorContentControl), callback );
+          ContentControl.ContentProperty.OverrideMetadata(typeof(DecoratorContentControl), metadata );
                               
                                         
           FrameworkElement.DataContextProperty.OverrideMetadata(typeof(DecoratorContentControl), new FrameworkPropertyMetadata(null, new PropertyChangedCallback(OnDataContextChanged)) );                                
       }
 
-      private static object CoerseContent( DependencyObject d, object baseValue )
+      private static object CoerceContent( DependencyObject d, object baseValue )
       {           
           var decoratorInstance = (DecoratorContentControl)d;
 

@@ -71,7 +71,7 @@ namespace LogGrok.Controls
 			if (GetIsRoutedCommandTarget(d) && d.GetValue(RoutedCommandsProperty) != null)
 			{
 				CommandBindingCollection commandBindings = (CommandBindingCollection)d.GetValue(RoutedCommandsProperty);
-				commandBindings.Add(new CommandBinding(ApplicationCommands.Find, (_0, _1) =>
+				commandBindings.Add(new CommandBinding(ApplicationCommands.Find, (sender, e) =>
 				{
 					Keyboard.Focus((IInputElement)d);
 				}));

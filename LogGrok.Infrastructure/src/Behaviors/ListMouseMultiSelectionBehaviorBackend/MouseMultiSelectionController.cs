@@ -261,11 +261,11 @@ namespace LogGrok.Infrastructure.Behaviors.ListMouseMultiSelectionBehaviorBacken
         // began, so the rectangle stays on the rows it started on. Example: pressed at y=100 with
         // scroll 0, now scrolled to 40, so the anchor is y=60.
         var position = Point.Add(_startMousePosition, Point.Subtract(_startScrollBarPosition, scrollbarPosition.Value));
-        var size = point.Value;
+        var corner = point.Value;
 
         // The current mouse point is passed as the second corner, so Rect spans from the anchor to
         // the pointer and normalizes itself whichever way the user dragged.
-        return new Rect(position, size);
+        return new Rect(position, corner);
       }
       else
       {

@@ -261,7 +261,7 @@ namespace LogGrok.Infrastructure.Behaviors.ListMouseMultiSelectionBehaviorBacken
     public void SelectItems(int startIndex, int endIndex)
     {
       // Ranges wider than this many rows bypass the per-container path below.
-      int length = 1000;
+      int maxContainerSelection = 1000;
 
       // Caps the span at maxCount rows past start. For example, start 0 and end 600000 gives end
       // 524288.
@@ -287,7 +287,7 @@ namespace LogGrok.Infrastructure.Behaviors.ListMouseMultiSelectionBehaviorBacken
         allItems.Add(_listView.Items[i]);
       }
 
-      if ((max - min) > length)
+      if ((max - min) > maxContainerSelection)
       {
         // Very large ranges are selected through the data items, which avoids asking the generator
         // for a container on each row.
