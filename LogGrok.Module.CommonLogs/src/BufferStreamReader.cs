@@ -1,6 +1,3 @@
-#pragma warning disable 108
-#pragma warning disable 114
-
 namespace LogGrok.Module.CommonLogs {
     using System;
     using System.Collections.Generic;
@@ -77,12 +74,8 @@ namespace LogGrok.Module.CommonLogs {
         private static bool Compare(byte[] a1, byte[] a2, byte[] b, int bPos, int l)
         {
             int i = 0;
-            bool isEqual1 = false;
-            bool isEqual2 = false;
-            
-            isEqual1 = true;
-            isEqual2 = true;
-            i = 0;            
+            bool isEqual1 = true;
+            bool isEqual2 = true;
             while (i < l && (isEqual1 || isEqual2))
             {
                 byte bi = b[i + bPos];
@@ -143,9 +136,7 @@ namespace LogGrok.Module.CommonLogs {
                     // first character and the unfinished tail is read again at the start of the
                     // next buffer. A chunk at 0 whose last range is (4000, 120) continues from 4121.
                     IntRange last = rangesInBuffer[rangesInBuffer.Length - 1];
-                    int lastBegin = last.Field0;
-                    int lastLength = last.Field1;
-                    int lastPosition = lastBegin + lastLength;
+                    int lastPosition = last.Field0 + last.Field1;
                     yield return new BufferChunk(rangesInBuffer, byteBuffer, position);
                     
                     position += lastPosition + crSize; 
@@ -184,10 +175,9 @@ namespace LogGrok.Module.CommonLogs {
                     {
                         while (crlfCount > 0)
                         {
-                            int c = crlfCount; 
-                            if (c < 3)
+                            if (crlfCount < 3)
                             {
-                                yield return new IntRange(firstCrlf, c);
+                                yield return new IntRange(firstCrlf, crlfCount);
                                 crlfCount = 0;
                             }
                             else
@@ -241,10 +231,8 @@ namespace LogGrok.Module.CommonLogs {
             while (position < _stream.Length - 1)
             {
                 int bytesRead = _stream.Read(byteBuffer, 0, byteBuffer.Length);
-                foreach (int pos in FindCrlfPositionInBuffer(byteBuffer, bytesRead, rPattern, nPattern, minusPattern, andPattern)) {
-                    long crlfPosition = pos + position;
-                    yield return crlfPosition;
-                }
+                foreach (int pos in FindCrlfPositionInBuffer(byteBuffer, bytesRead, rPattern, nPattern, minusPattern, andPattern))
+                    yield return pos + position;
                 position += bytesRead;
             }
             // The stream length comes last so the final line has an end offset.
@@ -259,9 +247,8 @@ namespace LogGrok.Module.CommonLogs {
                 fixedBuffer = buffer;
             else
             {
-                byte[] newArray = new byte[length + 8 - mod];                
-                Buffer.BlockCopy(buffer, 0, newArray, 0, length);
-                fixedBuffer = newArray;
+                fixedBuffer = new byte[length + 8 - mod];
+                Buffer.BlockCopy(buffer, 0, fixedBuffer, 0, length);
             }
             byte[] r = Encoding.GetBytes("\r");
             byte[] n = Encoding.GetBytes("\n");
@@ -352,10 +339,9 @@ namespace LogGrok.Module.CommonLogs {
             {
                 if (disposing)
                 {
-                    IDisposable disposable = _stream;
-                    if (disposable != null)
+                    if (_stream != null)
                     {
-                        disposable.Dispose();
+                        _stream.Dispose();
                     }
                 }
 

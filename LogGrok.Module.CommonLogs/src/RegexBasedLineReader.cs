@@ -1,5 +1,3 @@
-#pragma warning disable 109
-
 namespace LogGrok.Module.CommonLogs {
   using System;
   using System.IO;
@@ -128,7 +126,7 @@ namespace LogGrok.Module.CommonLogs {
     
     public IEnumerator NonGenericGetEnumerator()
     {
-      return ((IEnumerable<Line>)this).GetEnumerator();
+      return GetEnumerator();
     }
 
     IEnumerator IEnumerable.GetEnumerator()
@@ -157,12 +155,10 @@ namespace LogGrok.Module.CommonLogs {
 
     public ILine ReadLineAt(long beginOffset, long endOffset)
     {
-      Line res;
-      
       Nemerle.Builtins.Tuple<string, byte[]> textAndBuffer = ReadTextAt(_streamReader.Encoding, this._lineStream, beginOffset, endOffset);
       
       // The line gets a private buffer, so field decoding starts at index 0.
-      res = this.CreateLine(textAndBuffer.Field0, textAndBuffer.Field1, 0, false);
+      Line res = this.CreateLine(textAndBuffer.Field0, textAndBuffer.Field1, 0, false);
       
       res.Offset = beginOffset;
       
@@ -229,9 +225,7 @@ namespace LogGrok.Module.CommonLogs {
 
     private Line CreateLine(string lineText, byte[] buffer, int startIndex, bool onlyIndexed)
     {
-      Nemerle.Builtins.Tuple<Match, Regex> lineresult;
-      
-      lineresult = _regexes
+      Nemerle.Builtins.Tuple<Match, Regex> lineresult = _regexes
                      .Select(r => new Nemerle.Builtins.Tuple<Match, Regex>(r.Match(lineText), r))
                      .FirstOrDefault(m => m.Field0.Success);
                      
@@ -360,7 +354,7 @@ namespace LogGrok.Module.CommonLogs {
           if (_lineStream != null)
             _lineStream.Dispose();
           if (_streamReader != null)
-            ((IDisposable)_streamReader).Dispose();
+            _streamReader.Dispose();
         }
         _disposed = true;
       }
