@@ -110,12 +110,10 @@ namespace LogGrok.Infrastructure
 
                             if(selectedContainer == null)
                                 base.OnKeyDown(e);
-                            else if(selectedContainer is UIElement)
+                            else if(selectedContainer is UIElement selectedUIElementContainer)
                             {
-                                var selectedUIElementContaner = (UIElement)selectedContainer;
-                    
-                                if(!ReferenceEquals(Keyboard.FocusedElement, selectedUIElementContaner))
-                                    selectedUIElementContaner.Focus();
+                                if(!ReferenceEquals(Keyboard.FocusedElement, selectedUIElementContainer))
+                                    selectedUIElementContainer.Focus();
 
                                 base.OnKeyDown(e);
                             }

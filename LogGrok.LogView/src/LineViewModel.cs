@@ -88,7 +88,7 @@ namespace LogGrok.LogView {
             return other != null && Index == other.Index;
         }
         public override bool Equals(object other) {
-            return other is LineViewModel && Index == ((LineViewModel)other).Index;
+            return other is LineViewModel line && Index == line.Index;
         }
         public override int GetHashCode() {
             return Index.GetHashCode();

@@ -86,7 +86,7 @@ namespace LogGrok.Module.CommonLogs
         {
             // With a prefix of "log4j", events are recognised by the text "<log4j:event" at their
             // start.
-            var prefix = "<" + Convert.ToString(_prefix) + ":event";
+            var prefix = "<" + _prefix + ":event";
 
             var lineFactory = new LineFactory(this);
 
@@ -109,9 +109,8 @@ namespace LogGrok.Module.CommonLogs
 
         private void DisposeDisposableFields()
         {
-            var disposable = _stream as IDisposable;
-            if (disposable != null)
-                disposable.Dispose();
+            if (_stream != null)
+                _stream.Dispose();
         }
 
         protected virtual void Dispose(bool disposing)
@@ -173,7 +172,7 @@ namespace LogGrok.Module.CommonLogs
                     if (s == "timestamp")
                         return timestamp.ToString();
                     else
-                        return fields.ContainsKey(s) ? (object)fields[s] : Text.Empty;
+                        return fields.ContainsKey(s) ? fields[s] : Text.Empty;
                 }
             }
 

@@ -21,7 +21,7 @@ namespace LogGrok.Settings
     {
       // Resolving the sequence returns every registered named MetaInformation.
       _container.RegisterType<IEnumerable<MetaInformation>>(
-        new InjectionFactory(c => (object)c.ResolveAll<MetaInformation>()));
+        new InjectionFactory(c => c.ResolveAll<MetaInformation>()));
       // One shared color-rules model for every resolve.
       _container.RegisterType<ColorRulesViewModel>
           (new ContainerControlledLifetimeManager());

@@ -239,8 +239,8 @@ namespace LogGrok.Shell
         {
             // This takes a fresh logger for each call and does not use the static _logger.
             var logger = Logger.Get(TypeName);
-            var arguments = string.Join(", ", new[] { "file: " + file });
-            logger.Info("{0}.{1}({2}) {3}", new object[] { TypeName, "TryOpenFile", arguments, string.Empty });
+            var arguments = "file: " + file;
+            logger.Info("{0}.{1}({2}) {3}", TypeName, "TryOpenFile", arguments, string.Empty);
             
             var sw = System.Diagnostics.Stopwatch.StartNew();
             try
@@ -249,7 +249,7 @@ namespace LogGrok.Shell
             }
             catch (Exception ex)
             {
-                logger.Warn("{0}.{1} throws exception: {2}", new object[] { TypeName, "TryOpenFile", ex });
+                logger.Warn("{0}.{1} throws exception: {2}", TypeName, "TryOpenFile", ex);
                 // The failure is logged and then rethrown, so the caller still sees it, and in the
                 // loops it stops the remaining files.
                 throw;
@@ -258,7 +258,7 @@ namespace LogGrok.Shell
             {
                 // The finally block logs the elapsed time whether the load succeeds or throws.
                 sw.Stop();
-                logger.Info("{0}.{1} execution time: {2}", new object[] { TypeName, "TryOpenFile", sw.Elapsed });
+                logger.Info("{0}.{1} execution time: {2}", TypeName, "TryOpenFile", sw.Elapsed);
             }
         }
 
@@ -266,7 +266,7 @@ namespace LogGrok.Shell
         {
             var logger = Logger.Get(TypeName);
             var arguments = string.Join(", ", new[] { "file: " + file, "startOffset: " + startOffset, "endOffset: " + endOffset });
-            logger.Info("{0}.{1}({2}) {3}", new object[] { TypeName, "TryOpenFile", arguments, string.Empty });
+            logger.Info("{0}.{1}({2}) {3}", TypeName, "TryOpenFile", arguments, string.Empty);
 
             var sw = System.Diagnostics.Stopwatch.StartNew();
             try
@@ -276,13 +276,13 @@ namespace LogGrok.Shell
             }
             catch (Exception ex)
             {
-                logger.Warn("{0}.{1} throws exception: {2}", new object[] { TypeName, "TryOpenFile", ex });
+                logger.Warn("{0}.{1} throws exception: {2}", TypeName, "TryOpenFile", ex);
                 throw;
             }
             finally
             {
                 sw.Stop();
-                logger.Info("{0}.{1} execution time: {2}", new object[] { TypeName, "TryOpenFile", sw.Elapsed });
+                logger.Info("{0}.{1} execution time: {2}", TypeName, "TryOpenFile", sw.Elapsed);
             }
         }
 

@@ -18,9 +18,7 @@ namespace LogGrok.IndexedFilter.Indexer
                 var cons = current as list<T>.Cons;
                 if (cons != null)
                 {
-                    var value = cons.hd;
-                    var cond = value.Equals(elem);
-                    if (cond)
+                    if (cons.hd.Equals(elem))
                     {
                         return idx;
                     }

@@ -29,9 +29,7 @@ namespace LogGrok.Infrastructure.Decoration
       {           
           var decoratorInstance = (DecoratorContentControl)d;
 
-          DecoratorControl optionalDecorator = null;
-
-          optionalDecorator = decoratorInstance.Decorator;
+          DecoratorControl optionalDecorator = decoratorInstance.Decorator;
           
           // Null content stays null, and without a decorator the content passes through unchanged.
           // With a decorator, the content must be a FrameworkElement or the cast throws.

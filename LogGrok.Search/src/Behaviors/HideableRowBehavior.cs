@@ -73,7 +73,7 @@ namespace LogGrok.Search.Behaviors
       {
         // Removing first keeps the row from being added twice when IsVisible is set true again;
         // Remove just returns false if the row is absent.
-        var removed = grid.RowDefinitions.Remove(row);
+        grid.RowDefinitions.Remove(row);
         if (isVisible)
         {
           // Index counts positions after the removal; an Index greater than the current row count

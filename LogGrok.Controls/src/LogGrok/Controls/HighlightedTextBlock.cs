@@ -72,31 +72,30 @@ namespace LogGrok.Controls
 
 		private static void OnTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs _)
 		{
-			if (d is HighlightedTextBlock)
+			if (d is HighlightedTextBlock block)
 			{
-				((HighlightedTextBlock)d).Update();
+				block.Update();
 			}
 		}
 
 		private void Update()
 		{
-			HighlightedTextBlock @this = this;
 			// Guards against re-entry while the inlines are rebuilt.
-			if (!@this.Highlighting)
+			if (!Highlighting)
 			{
-				@this.Highlighting = true;
+				Highlighting = true;
 				try
 				{
 					string highlightedText = GetHighlightedText(this);
 
-					switch (Tuple.Create(@this.Text, highlightedText))
+					switch (Tuple.Create(Text, highlightedText))
 					{
 						// A null or empty term or text shows the text plain. Setting Text also
 						// drops any earlier highlighted inlines.
 						case var _ when string.IsNullOrEmpty(highlightedText):
-						case var _ when string.IsNullOrEmpty(@this.Text):
+						case var _ when string.IsNullOrEmpty(Text):
 							{
-								_textBlock.Text = @this.Text;
+								_textBlock.Text = Text;
 							}
 							break;
 						default:
@@ -108,7 +107,7 @@ namespace LogGrok.Controls
 								RegexOptions regexOptions = GetIsCaseSensitive(this) ? RegexOptions.None : RegexOptions.IgnoreCase;
 								var regex = new Regex(s, regexOptions);
 
-								var words = regex.Split(@this.Text);
+								var words = regex.Split(Text);
 								_textBlock.Inlines.Clear();
 								foreach (var word in words)
 								{
@@ -129,7 +128,7 @@ namespace LogGrok.Controls
 				}
 				finally
 				{
-					@this.Highlighting = false;
+					Highlighting = false;
 				}
 			}
 		}

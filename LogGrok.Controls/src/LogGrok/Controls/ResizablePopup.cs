@@ -22,8 +22,7 @@ namespace LogGrok.Controls
 		{
 			AddHandler(Thumb.DragStartedEvent, (RoutedEventHandler)((_, e) =>
 			{
-				var source = e.OriginalSource;
-				switch (source)
+				switch (e.OriginalSource)
 				{
 					case Thumb thumb when thumb.Name == @"PART_Thumb":
 						{
@@ -37,8 +36,7 @@ namespace LogGrok.Controls
 			}));
 			AddHandler(Thumb.DragCompletedEvent, (RoutedEventHandler)((_, e) =>
 			{
-				var source = e.OriginalSource;
-				switch (source)
+				switch (e.OriginalSource)
 				{
 					case Thumb thumb when thumb.Name == @"PART_Thumb":
 						{
@@ -50,8 +48,7 @@ namespace LogGrok.Controls
 			AddHandler(Thumb.DragDeltaEvent, (RoutedEventHandler)((_, args) =>
 			{
 				var dragDeltaEventArgs = (DragDeltaEventArgs)args;
-				var source = dragDeltaEventArgs.OriginalSource;
-				switch (source)
+				switch (dragDeltaEventArgs.OriginalSource)
 				{
 					case Thumb thumb when thumb.Name == @"PART_Thumb":
 						{

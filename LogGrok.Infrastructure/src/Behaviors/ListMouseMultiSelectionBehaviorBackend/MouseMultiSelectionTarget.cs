@@ -191,7 +191,7 @@ namespace LogGrok.Infrastructure.Behaviors.ListMouseMultiSelectionBehaviorBacken
     {
       // IndexFromContainer returns a negative value for a container that is not in the generator,
       // which is mapped to None.
-      int index = item == null ? -1 : (int)_listView.ItemContainerGenerator.IndexFromContainer(item);
+      int index = item == null ? -1 : _listView.ItemContainerGenerator.IndexFromContainer(item);
 
       if (index >= 0)
       {

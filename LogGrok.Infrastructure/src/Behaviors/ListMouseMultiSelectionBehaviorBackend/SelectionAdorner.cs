@@ -109,13 +109,11 @@ namespace LogGrok.Infrastructure.Behaviors.ListMouseMultiSelectionBehaviorBacken
 
     protected override void OnRender(DrawingContext drawingContext)
     {
-      var that = this;
-
-      if (that.IsSelecting)
+      if (IsSelecting)
       {
         // Rect built from two points normalizes the corners, so dragging up or to the left still
         // draws a correct rectangle.
-        drawingContext.DrawRectangle(that.Brush, that.Pen, new Rect(that.StartPosition, that.EndPosition));
+        drawingContext.DrawRectangle(Brush, Pen, new Rect(StartPosition, EndPosition));
       }
 
       base.OnRender(drawingContext);
@@ -129,13 +127,13 @@ namespace LogGrok.Infrastructure.Behaviors.ListMouseMultiSelectionBehaviorBacken
     {
       var point = (Point)value;
 
-      var that = (SelectionAdorner)sender;
+      var adorner = (SelectionAdorner)sender;
 
       point.X = Math.Max(point.X, 0);
-      point.X = Math.Min(point.X, that.ActualWidth);
+      point.X = Math.Min(point.X, adorner.ActualWidth);
 
       point.Y = Math.Max(point.Y, 0);
-      point.Y = Math.Min(point.Y, that.ActualHeight);
+      point.Y = Math.Min(point.Y, adorner.ActualHeight);
 
       return point;
     }
