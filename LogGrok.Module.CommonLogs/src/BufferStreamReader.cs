@@ -328,7 +328,6 @@ namespace LogGrok.Module.CommonLogs {
         }
         private readonly Lazy<Encoding> _encoding;
         private readonly Stream _stream;
-        [Nemerle.Internal.IgnoreField]
         private bool _disposed;
         /// <summary>
         /// The reader owns the stream passed to the constructor and disposes it.

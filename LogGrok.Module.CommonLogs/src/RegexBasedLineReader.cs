@@ -10,7 +10,6 @@ namespace LogGrok.Module.CommonLogs {
   using LogGrok.LogParserBase;
   using LogGrok.Core;
   
-  [Nemerle.Internal.ExtensionAttribute]
   internal class RegexBasedLineReader : IDisposable, IEnumerable<Line>, IEnumerable, ILineReader
   {
     public static readonly Line EmptyLine = new EmptyLinePrivate();
@@ -57,7 +56,6 @@ namespace LogGrok.Module.CommonLogs {
     /// needCombine true for "b", the sequence a,b,b,a yields two results. An empty source yields
     /// nothing.
     /// </summary>
-    [Nemerle.Internal.ExtensionAttribute]
     private static IEnumerable<U> Combine<T, U>(IEnumerable<T> source, Nemerle.Builtins.Function<T, U> convert, Nemerle.Builtins.Function<T, bool> needCombine, Nemerle.Builtins.Function<U, T, U> combine)
     {
       IEnumerator<T> enumerator = source.GetEnumerator();
@@ -360,7 +358,6 @@ namespace LogGrok.Module.CommonLogs {
       }
     }
     
-    [Nemerle.Internal.IgnoreField()]
     private bool _disposed;
   }
 }

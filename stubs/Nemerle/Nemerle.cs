@@ -232,18 +232,3 @@ namespace Nemerle.Collections
         }
     }
 }
-
-namespace Nemerle.Internal
-{
-    /// <summary>Marks a field that the compiler leaves out of generated members.</summary>
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class IgnoreFieldAttribute : Attribute
-    {
-    }
-
-    /// <summary>Marks extension methods and the classes that hold them.</summary>
-    [AttributeUsage(AttributeTargets.All)]
-    public sealed class ExtensionAttribute : Attribute
-    {
-    }
-}

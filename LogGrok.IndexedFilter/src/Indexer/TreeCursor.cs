@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Nemerle.Core;
-using Nemerle.Internal;
 
 namespace LogGrok.IndexedFilter.Indexer
 {
@@ -62,7 +61,6 @@ namespace LogGrok.IndexedFilter.Indexer
 
         readonly IEnumerator<int> enumerator;
 
-        [IgnoreField]
         option<int> stored = option<int>.None._N_constant_object;
     }
 }
