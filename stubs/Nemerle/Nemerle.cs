@@ -1,18 +1,18 @@
 // Stand-in for the Nemerle runtime library, which no package registry serves. It holds only the
-// members that the first commit's files call, written from those callers.
+// members that the program's files call, written from those callers.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 
 namespace Nemerle
 {
-    /// <summary>Keeps the namespace that the first commit's usings name.</summary>
+    /// <summary>Keeps the namespace that the program's usings name.</summary>
     internal static class NamespaceMarker { }
 }
 
 namespace Nemerle.Utility
 {
-    /// <summary>Keeps the namespace that the first commit's usings name.</summary>
+    /// <summary>Keeps the namespace that the program's usings name.</summary>
     internal static class NamespaceMarker { }
 }
 

@@ -1,11 +1,11 @@
 // Stand-in for the Prism library, which no package registry serves. It holds only the members that
-// the first commit's files call, written from those callers.
+// the program's files call, written from those callers.
 using System;
 using System.Windows.Input;
 
 namespace Microsoft.Practices.Prism
 {
-    /// <summary>Keeps the namespace that the first commit's usings name.</summary>
+    /// <summary>Keeps the namespace that the program's usings name.</summary>
     internal static class NamespaceMarker { }
 }
 
